@@ -17,7 +17,6 @@ public class LPath
 	public LPath (Vec2 v0, Vec2 v1)
 	{
 		N = 1;
-		PATH = new Vec2[N + 1];
 		PATH [0] = v0;
 		PATH [1] = v1;
 	}
