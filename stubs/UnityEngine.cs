@@ -209,7 +209,7 @@ namespace UnityEngine {
         // The PNG header holds the width and height at bytes 16 and 20; 100 pixels make one unit.
         var png = File.ReadAllBytes(file + ".png");
         var size = new Vector3(BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)) / 100f, BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)) / 100f, 0);
-        return new Sprite { name = Path.GetFileName(path), bounds = new Bounds { size = size } };
+        return new Sprite { bounds = new Bounds { size = size } };
       }
       if (!File.Exists(file + ".prefab")) {
         return null;
