@@ -20,11 +20,13 @@ public static class Game {
       Console.WriteLine(Show());
     }
     // The end of input quits as the exit button does.
-    if (Application.isPlaying && ClickableButton("exit") != null) {
-      Run("click exit");
-    }
-    else if (Application.isPlaying) {
-      Application.Quit();
+    if (Application.isPlaying) {
+      if (ClickableButton("exit") != null) {
+        Run("click exit");
+      }
+      else {
+        Application.Quit();
+      }
     }
   }
 

@@ -39,7 +39,7 @@ namespace UnityEngine {
       Time.time = frame * step;
       Time.deltaTime = step;
       foreach (var b in Behaviours().Where(b => b.started)) {
-        Message(b, "Update")?.Invoke(b, null);
+        Send(b, "Update");
       }
       Resume(false);
       Resume(true);
@@ -56,7 +56,7 @@ namespace UnityEngine {
       }
       foreach (var b in Behaviours().Where(b => !b.started)) {
         b.started = true;
-        Message(b, "Start")?.Invoke(b, null);
+        Send(b, "Start");
       }
       frame++;
     }
@@ -68,6 +68,10 @@ namespace UnityEngine {
     // Messages are found by name, private ones too.
     internal static MethodInfo Message(MonoBehaviour b, string name) {
       return b.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+    }
+
+    internal static void Send(MonoBehaviour b, string message) {
+      Message(b, message)?.Invoke(b, null);
     }
 
     internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body) {

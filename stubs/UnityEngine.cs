@@ -171,7 +171,7 @@ namespace UnityEngine {
 
     public static void Quit() {
       foreach (var b in PlayerLoop.Behaviours()) {
-        PlayerLoop.Message(b, "OnApplicationQuit")?.Invoke(b, null);
+        PlayerLoop.Send(b, "OnApplicationQuit");
       }
       isPlaying = false;
     }
