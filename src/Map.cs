@@ -81,8 +81,8 @@ public class Map : MonoBehaviour {
 
 		numberOfItem = 20;
     int loadLevel = PlayerPrefs.GetInt("level");
-    // Saved levels outside 1..15 fall back to 1; GetInt returns 0 when no level is saved.
-    if (loadLevel < 1 || loadLevel > 15) {
+    // Saved levels outside 1..20 fall back to 1; GetInt returns 0 when no level is saved.
+    if (loadLevel < 1 || loadLevel > 20) {
       level = 1; }
     else {
       level = loadLevel;

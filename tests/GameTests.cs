@@ -285,19 +285,19 @@ public class GameTests {
   [InlineData("wait 2\nclick exit")]
   [InlineData("wait 2")]
   public void ExitShowsAnAdQuitsAndSavesTheLevel(string input) {
-    // A saved level 16 opens level 1, so the level saved on the way out must be 1.
-    Fresh(16);
+    // A saved level 17 opens level 17, and is kept on the way out.
+    Fresh(17);
     Console.SetIn(new StringReader(input));
     Game.Main();
     Assert.Contains("ad: interstitial", output.ToString());
     Assert.False(Application.isPlaying);
-    Assert.Equal(1, PlayerPrefs.GetInt("level"));
+    Assert.Equal(17, PlayerPrefs.GetInt("level"));
   }
 
   [Theory]
-  [InlineData(15, 15)]
-  [InlineData(16, 1)]
-  public void SavedLevelOutsideOneToFifteenFallsBackToOne(int saved, int level) {
+  [InlineData(20, 20)]
+  [InlineData(21, 1)]
+  public void SavedLevelOutsideOneToTwentyFallsBackToOne(int saved, int level) {
     Boot(saved);
     Assert.Contains("Level: " + level, Do("wait 2"));
   }
