@@ -24,7 +24,9 @@ public class LPath
 	public void Add (Vec2 v)
 	{
 		N++;
-		// The default array holds four points, so a fifth Add throws an out-of-range exception.
+		if (N == PATH.Length) {
+			Array.Resize (ref PATH, N * 2);
+		}
 		PATH [N] = v;
 	}
 

@@ -313,6 +313,9 @@ public class GameTests {
     var path = new LPath(new Vec2(1, 2), new Vec2(1, 5));
     path.Add(new Vec2(3, 5));
     Assert.Equal("lpath=(1,2)(1,5)(3,5)", path.Print());
+    path.Add(new Vec2(3, 6));
+    path.Add(new Vec2(4, 6));
+    Assert.Equal("lpath=(1,2)(1,5)(3,5)(3,6)(4,6)", path.Print());
     var (v0, v1) = (new Vec2(1, 2), new Vec2(3, 4));
     new GameObject().AddComponent<Map>().Swap(v0, v1);
     Assert.Equal((3, 4, 1, 2), (v0.R, v0.C, v1.R, v1.C));
