@@ -653,10 +653,9 @@ public class Map : MonoBehaviour {
     }
 
     for (int i = 0; i < Max; ++i) {
-      // Range(int,int) excludes its upper bound, so the last slot (Max-1) is never picked for a
-      // swap and keeps its unshuffled value.
-      int x = UnityEngine.Random.Range(0, Max - 1);
-      int y = UnityEngine.Random.Range(0, Max - 1);
+      // Range(int,int) excludes its upper bound, so Max lets every slot, the last one too, be picked.
+      int x = UnityEngine.Random.Range(0, Max);
+      int y = UnityEngine.Random.Range(0, Max);
       int t = intPos[x];
       intPos[x] = intPos[y];
       intPos[y] = t;

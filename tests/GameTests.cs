@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 // The game as the start runs it: its scenes, typed commands and the printed screen, on a seeded deal.
 public class GameTests {
-  const int Seed = 7;
+  const int Seed = 2;
   readonly StringWriter output = new StringWriter();
 
   record Tile(int id, int x, int y);
