@@ -556,6 +556,7 @@ public class Map : MonoBehaviour {
         obj.GetComponent<LineRenderer>().SetPosition(1, posPath[i + 1]);
       }
       Destroy(obj, 0.25f);
+      Destroy(obj.GetComponent<LineRenderer>().material, 0.25f);
     }
   }
 

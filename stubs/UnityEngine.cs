@@ -21,9 +21,12 @@ namespace UnityEngine {
       return clone;
     }
 
-    // The object and its children end at the end of the first frame that is t seconds on.
+    // The object and its children end at the end of the first frame that is t seconds on; an asset such
+    // as a material holds nothing here to free.
     public static void Destroy(Object obj, float t = 0) {
-      PlayerLoop.doomed.Add(((GameObject) obj, Time.time + t));
+      if (obj is GameObject o) {
+        PlayerLoop.doomed.Add((o, Time.time + t));
+      }
     }
 
     public static T[] FindObjectsOfType<T>() {
@@ -265,7 +268,7 @@ namespace UnityEngine {
     public static Shader Find(string name) => new Shader();
   }
 
-  public class Material {
+  public class Material : Object {
     public Material(Shader shader) { }
   }
 
