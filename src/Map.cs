@@ -117,9 +117,9 @@ public class Map : MonoBehaviour {
 
   void LoadBigBang(Vector3 position) {
     BigBang = Resources.Load("BigBang");
-    var scene = Instantiate(BigBang) as GameObject;
-    scene.transform.position = position;
-    Destroy(scene, 1.0f);
+    var bigBang = Instantiate(BigBang) as GameObject;
+    bigBang.transform.position = position;
+    Destroy(bigBang, 1.0f);
   }
 
   public void CloseHelp() {
@@ -581,14 +581,14 @@ public class Map : MonoBehaviour {
   }
 
   private void AddHint(Vector3 position) {    
-    GameObject a = new GameObject();
-    a.name = "hint1";
-    var b = Resources.Load("Images/hint", typeof(Sprite)) as Sprite;
-    a.AddComponent<SpriteRenderer>();
-    a.GetComponent<SpriteRenderer>().sprite = b;
-    a.transform.parent = transform;
-    a.transform.position = position;
-    a.transform.localScale = new UnityEngine.Vector3(Mathf.Abs((CELL_WIDTH * 1f) / b.bounds.size.x), Mathf.Abs((-CELL_HEIGHT * 1f) / b.bounds.size.y), 1);
+    GameObject newHint = new GameObject();
+    newHint.name = "hint1";
+    var sprite = Resources.Load("Images/hint", typeof(Sprite)) as Sprite;
+    newHint.AddComponent<SpriteRenderer>();
+    newHint.GetComponent<SpriteRenderer>().sprite = sprite;
+    newHint.transform.parent = transform;
+    newHint.transform.position = position;
+    newHint.transform.localScale = new UnityEngine.Vector3(Mathf.Abs((CELL_WIDTH * 1f) / sprite.bounds.size.x), Mathf.Abs((-CELL_HEIGHT * 1f) / sprite.bounds.size.y), 1);
   }
 
   void AddPikachu(int type, Vector3 pos, int width, int height) {
@@ -597,9 +597,9 @@ public class Map : MonoBehaviour {
     newPikachu.transform.position = pos;
     newPikachu.name = "item" + type;
     string locat = "Images/item" + level + "/item" + type;
-    Sprite ihihi = Resources.Load(locat, typeof(Sprite)) as Sprite;
-    newPikachu.GetComponent<SpriteRenderer>().sprite = ihihi;
-		newPikachu.transform.localScale = new Vector3(Mathf.Abs((width * 1f) / ihihi.bounds.size.x), Mathf.Abs((-height * 1f) / ihihi.bounds.size.y), 1); 
+    Sprite sprite = Resources.Load(locat, typeof(Sprite)) as Sprite;
+    newPikachu.GetComponent<SpriteRenderer>().sprite = sprite;
+		newPikachu.transform.localScale = new Vector3(Mathf.Abs((width * 1f) / sprite.bounds.size.x), Mathf.Abs((-height * 1f) / sprite.bounds.size.y), 1); 
 		
   }
 
