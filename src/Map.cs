@@ -37,7 +37,7 @@ public class Map : MonoBehaviour {
   private int count;
   
 
-  private UnityEngine.Object prefap_pikachu;
+  private UnityEngine.Object prefab_pikachu;
   private UnityEngine.Object BigBang;
 
   private int ROW;
@@ -94,9 +94,9 @@ public class Map : MonoBehaviour {
     UpdateScore();
     audios = GetComponents<AudioSource>();
     
-    prefap_pikachu = Resources.Load("item");
+    prefab_pikachu = Resources.Load("item");
     
-    if (prefap_pikachu == null)
+    if (prefab_pikachu == null)
       Debug.Log("123");
     scoreEachLevel = 0;
     ROW = 7;
@@ -592,7 +592,7 @@ public class Map : MonoBehaviour {
   }
 
   void AddPikachu(int type, Vector3 pos, int width, int height) {
-    var newPikachu = Instantiate(prefap_pikachu) as GameObject;
+    var newPikachu = Instantiate(prefab_pikachu) as GameObject;
     newPikachu.transform.parent = transform;
     newPikachu.transform.position = pos;
     newPikachu.name = "item" + type;
